@@ -101,16 +101,16 @@ namespace Autorun
                 {
                 }
 
-                String startupFolter = null;
+                String startupFolder = null;
                 StringBuilder szPath = new StringBuilder(512);
                 int ret = SHGetSpecialFolderPath(IntPtr.Zero, szPath, CSIDL_STARTUP, false);
 
-                if (ret == 1) startupFolter = szPath.ToString();
+                if (ret == 1) startupFolder = szPath.ToString();
 
                 String file = null;
-                if (!String.IsNullOrEmpty(startupFolter) && Directory.Exists(startupFolter))
+                if (!String.IsNullOrEmpty(startupFolder) && Directory.Exists(startupFolder))
                 {
-                    file = Path.Combine(startupFolter, _strLink);
+                    file = Path.Combine(startupFolder, _strLink);
                 }
 
                 if (isAutorun)
