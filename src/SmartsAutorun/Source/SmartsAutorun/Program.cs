@@ -63,15 +63,15 @@ namespace Autorun
 
             try
             {
-                String desktopFileName = null;
+                String desktopFolder = null;
                 StringBuilder szPath = new StringBuilder(512);
                 int ret = SHGetSpecialFolderPath(IntPtr.Zero, szPath, CSIDL_DESKTOPDIRECTORY, false);
 
-                if (ret == 1) desktopFileName = szPath.ToString();
+                if (ret == 1) desktopFolder = szPath.ToString();
 
-                if (!String.IsNullOrEmpty(desktopFileName) && Directory.Exists(desktopFileName))
+                if (!String.IsNullOrEmpty(desktopFolder) && Directory.Exists(desktopFolder))
                 {
-                    String autorunFile = Path.Combine(desktopFileName, _strLink);
+                    String autorunFile = Path.Combine(desktopFolder, _strLink);
 
                     File.Copy(linkPath, autorunFile, true);
                 }
